@@ -3,6 +3,7 @@
 // controls with no Fluent styling.
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://schemas.lepo.co/wpfui/2022/xaml", "Wpf.Ui.Controls")]
@@ -32,6 +33,12 @@ public class TitleBar : Border
 
 public class ToggleSwitch : CheckBox
 {
+    // The label follows the window's foreground, as the library's themed switch does, so it stays
+    // readable in the dark theme.
+    public ToggleSwitch() => SetBinding(ForegroundProperty, new Binding(nameof(Foreground))
+    {
+        RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(Window), 1)
+    });
 }
 
 public class TextBox : System.Windows.Controls.TextBox
