@@ -9,7 +9,7 @@ namespace TalneRo.Services;
 public class TranslationService
 {
     private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web);
-    private readonly HttpClient _http = new() { BaseAddress = ApiEndpoint.BaseUri(), Timeout = TimeSpan.FromSeconds(20) };
+    private readonly HttpClient _http = ApiEndpoint.CreateClient();
     public async Task<TranslationResult> TranslateAsync(string text, string source, string target, string apiKey)
     {
         try

@@ -11,7 +11,7 @@ namespace TalneRo.Services;
 public class UpdateService
 {
     private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web);
-    private readonly HttpClient _http = new() { BaseAddress = ApiEndpoint.BaseUri(), Timeout = TimeSpan.FromSeconds(20) };
+    private readonly HttpClient _http = ApiEndpoint.CreateClient();
     private UpdateInfo? _latest;
     public static string CurrentVersion { get; } = FormatVersion(Assembly.GetExecutingAssembly().GetName().Version);
     private static string FormatVersion(Version? v) => v == null ? "0.0.0" : $"{v.Major}.{v.Minor}.{v.Build}";
