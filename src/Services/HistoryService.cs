@@ -9,6 +9,7 @@ public class HistoryService
     private static readonly JsonSerializerOptions JsonOptions = new() { WriteIndented = true };
     private readonly SettingsService _settings;
     private List<HistoryEntry> _entries = [];
+    private bool _loadFailed;
     public IReadOnlyList<HistoryEntry> Entries => _entries;
     public HistoryService(SettingsService settings)
     {
@@ -25,7 +26,7 @@ public class HistoryService
                 _entries = JsonSerializer.Deserialize<List<HistoryEntry>>(json) ?? [];
             }
         }
-        catch { _entries = []; }
+        catch { _entries = []; _loadFailed = true; }
     }
     public void Add(HistoryEntry entry)
     {
@@ -46,6 +47,9 @@ public class HistoryService
         try
         {
             Directory.CreateDirectory(Path.GetDirectoryName(HistoryPath)!);
+            // A file that could not be read at start is kept as history.json.bak, not written over.
+            if (_loadFailed && File.Exists(HistoryPath)) File.Copy(HistoryPath, HistoryPath + ".bak", true);
+            _loadFailed = false;
             File.WriteAllText(HistoryPath, JsonSerializer.Serialize(_entries, JsonOptions));
         }
         catch { }

@@ -370,6 +370,7 @@ public partial class ResultPopupWindow : Window
 				// Left stops moving too.
 				Left = _leftAtResize + (_widthAtResize - newW);
 				Width = newW;
+				Height = Math.Max(150, _heightAtResize + deltaY);
 				break;
 		}
 	}
