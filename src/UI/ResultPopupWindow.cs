@@ -76,11 +76,10 @@ public partial class ResultPopupWindow : Window
 	{
 		base.OnSourceInitialized(e);
 		var hwnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
-		// -20 = GWL_EXSTYLE, 0x80 = WS_EX_TOOLWINDOW
-		var exStyle = NativeMethods.GetWindowLong(hwnd, -20);
+		var exStyle = NativeMethods.GetWindowLong(hwnd, NativeMethods.GWL_EXSTYLE);
 		// Adds the tool-window extended style to the existing flags rather than replacing them.
-		exStyle |= 0x80;
-		NativeMethods.SetWindowLong(hwnd, -20, exStyle);
+		exStyle |= NativeMethods.WS_EX_TOOLWINDOW;
+		NativeMethods.SetWindowLong(hwnd, NativeMethods.GWL_EXSTYLE, exStyle);
 	}
 
 	public void ShowAt(int screenX, int screenY)
@@ -254,10 +253,7 @@ public partial class ResultPopupWindow : Window
 				Cursor = System.Windows.Input.Cursors.Arrow
 			};
 
-			// Capture loop vars for lambda closure
-			var capturedIdx = idx;
-			var capturedSeg = segIdx;
-			container.MouseEnter += (_, _) => OnWordHover(isSource, capturedIdx, capturedSeg);
+			container.MouseEnter += (_, _) => OnWordHover(isSource, idx, segIdx);
 			container.MouseLeave += (_, _) => ClearWordHighlights();
 
 			panel.Children.Add(container);
