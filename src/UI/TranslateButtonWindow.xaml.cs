@@ -23,9 +23,9 @@ public partial class TranslateButtonWindow : Window
     }
     public void ShowAt(int screenX, int screenY)
     {
-        double dpi = NativeMethods.GetDpiScaleForPoint(screenX, screenY);
-        double dipX = screenX / dpi;
-        double dipY = screenY / dpi;
+        double scale = NativeMethods.GetDpiScaleForPoint(screenX, screenY);
+        double dipX = screenX / scale;
+        double dipY = screenY / scale;
         Left = dipX + 4;
         Top = dipY + 8;
         Show();

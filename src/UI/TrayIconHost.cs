@@ -60,7 +60,7 @@ public class TrayIconHost : IDisposable
     public void RefreshState()
     {
         bool enabled = _settings.Settings.TranslationEnabled;
-        _icon.IconSource = enabled ? (System.Windows.Media.ImageSource)ActiveIcon : PausedIcon;
+        _icon.IconSource = enabled ? ActiveIcon : PausedIcon;
         _icon.ToolTipText = enabled
             ? "TALNERO - Đang bật (giữ Ctrl + tô đen để dịch)"
             : "TALNERO - Đang tạm dừng";
